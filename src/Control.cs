@@ -28,6 +28,10 @@ public class Control : MonoBehaviour {
     // Update is called once per frame
     void Update()
     {
+        deltaTimeLeft += Time.deltaTime;
+        deltaTimeRight += Time.deltaTime;
+        deltaTimeCircle += Time.deltaTime;
+        deltaTimeDown += Time.deltaTime;
         if (Input.GetMouseButton(0))
         {
             foreach (Touch touch in Input.touches)
