@@ -56,11 +56,11 @@ public abstract class Round
 
     protected static int FramesUntilMoved()
     {
-        string before = Scenes.Screen();
+        int before = TopRow(Scenes.Screen());
         for (int frames = 1; frames <= 100; frames++)
         {
             Engine.Frame();
-            if (Scenes.Screen() != before)
+            if (TopRow(Scenes.Screen()) != before)
             {
                 return frames;
             }
