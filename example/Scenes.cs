@@ -114,6 +114,7 @@ public static class Scenes
         switch (words.FirstOrDefault())
         {
             case "play":
+                // The load takes effect at the end of the first frame; the scripts start on the second.
                 SceneManager.LoadScene("GamePlay");
                 Wait(2 * Engine.FRAME_TIME);
                 break;
