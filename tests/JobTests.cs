@@ -28,11 +28,7 @@ public class JobTests : Round
     {
         Deal("T");
         Run("play");
-        for (int i = 0; i < 11; i++)
-        {
-            Run("tap bt_left");
-        }
-        Assert.Equal("TTT.......", Top(Scenes.Screen()));
+        Assert.Equal("TTT.......", Top(Tap("bt_left", 11)));
         Assert.Equal(".....TTT..", Top(Run("hold bt_right 1")));
         Assert.Equal(".......TTT", Top(Run("hold bt_right 1")));
     }
@@ -70,16 +66,11 @@ public class JobTests : Round
         PlayerPrefs.SetInt("high_score", 42);
         Deal("IIO");
         Run("play");
-        Run("tap bt_left");
-        Run("tap bt_left");
-        Run("tap bt_left");
+        Tap("bt_left", 3);
         Run("hold bt_down 0.5");
         Run("tap bt_right");
         Run("hold bt_down 0.5");
-        for (int i = 0; i < 4; i++)
-        {
-            Run("tap bt_right");
-        }
+        Tap("bt_right", 4);
         string screen = Run("hold bt_down 0.5");
         Assert.Equal("..........", Row(screen, 1));
         Assert.Equal("........OO", Row(screen, 2));

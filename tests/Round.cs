@@ -25,6 +25,17 @@ public abstract class Round
         return Scenes.Run(command);
     }
 
+    /// <summary>Taps the button that many times and returns the last screen.</summary>
+    protected static string Tap(string button, int times)
+    {
+        string screen = Scenes.Screen();
+        for (int i = 0; i < times; i++)
+        {
+            screen = Run("tap " + button);
+        }
+        return screen;
+    }
+
     /// <summary>Fixes the next pieces drawn, by their letters, through the engine's seed.</summary>
     protected static void Deal(string pieces)
     {
@@ -78,10 +89,7 @@ public abstract class Round
     /// <summary>Moves an O piece by shift columns and drops it, with the next piece an O too.</summary>
     protected static string DropO(int shift)
     {
-        for (int i = 0; i < Math.Abs(shift); i++)
-        {
-            Run(shift < 0 ? "tap bt_left" : "tap bt_right");
-        }
+        Tap(shift < 0 ? "bt_left" : "bt_right", Math.Abs(shift));
         Deal("O");
         Run("hold bt_down 0.5");
         return Run("wait 0.4");

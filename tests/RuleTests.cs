@@ -9,19 +9,12 @@ public class RuleTests : Round
     {
         Deal("OO");
         Run("play");
-        for (int i = 0; i < 5; i++)
-        {
-            Run("tap bt_left");
-        }
+        Tap("bt_left", 5);
         Run("hold bt_down 0.5");
         Assert.Equal("OO........", Row(Scenes.Screen(), 1));
         Run("hold bt_down 0.28");
         Assert.Equal("OO..OO....", Row(Scenes.Screen(), 1));
-        for (int i = 0; i < 4; i++)
-        {
-            Run("tap bt_left");
-        }
-        Assert.Equal("OOOO......", Row(Scenes.Screen(), 1));
+        Assert.Equal("OOOO......", Row(Tap("bt_left", 4), 1));
     }
 
     [Fact]
@@ -30,11 +23,7 @@ public class RuleTests : Round
         Deal("I");
         Run("play");
         Run("tap bt_cycle");
-        for (int i = 0; i < 7; i++)
-        {
-            Run("tap bt_left");
-        }
-        Assert.Equal("I.........", Top(Scenes.Screen()));
+        Assert.Equal("I.........", Top(Tap("bt_left", 7)));
         Assert.Equal("IIII......", Top(Run("tap bt_cycle")));
         Run("tap bt_cycle");
         Assert.Equal(".........I", Top(Run("hold bt_right 2")));
