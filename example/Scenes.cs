@@ -12,11 +12,12 @@ public static class Scenes
 {
     private const string PIECES = "IJLOSTZ";
 
-    /// <summary>Registers the two scenes, loads "StartGame" and returns its screen.</summary>
+    /// <summary>Starts the program anew: registers the two scenes, loads "StartGame" and returns its screen.</summary>
     public static string Start()
     {
         Engine.AddScene("StartGame", BuildStartGame);
         Engine.AddScene("GamePlay", BuildGamePlay);
+        Engine.Restart();
         SceneManager.LoadScene("StartGame");
         Engine.Frame();
         return Screen();

@@ -331,6 +331,10 @@ public class BlockManager : MonoBehaviour
     // Move
     public void Left()
     {
+        if (isGameOver || isPaused || isStopDown)
+        {
+            return;
+        }
         if (TryMove(TYPE_MOVE_LEFT))
         {
             curJ--;
@@ -340,6 +344,10 @@ public class BlockManager : MonoBehaviour
 
     public void Right()
     {
+        if (isGameOver || isPaused || isStopDown)
+        {
+            return;
+        }
         if (TryMove(TYPE_MOVE_RIGHT))
         {
             curJ++;
@@ -397,6 +405,10 @@ public class BlockManager : MonoBehaviour
     /// </summary>
     public void Round()
     {
+        if (isGameOver || isPaused || isStopDown)
+        {
+            return;
+        }
         roundTime = Time.time;
         // The rotate sound plays whether or not the rotation succeeds.
         if(DataManager.Instance.GetSound() == 1)
@@ -1001,10 +1013,11 @@ public class BlockManager : MonoBehaviour
     private void ShowCurScore()
     {
         // Three digits in base 10 (NUM_ROW_EARNED_NEXT_LEVEL is 10), used as indexes into
-        // scoreTextures: 472 gives 4, 7, 2. From 1000 up, the first index is 10 or more.
-        int fistDigit = curScore / 100;
-        int secondDigit = (curScore - fistDigit * 100) / NUM_ROW_EARNED_NEXT_LEVEL;
-        int thirdDigit = curScore % NUM_ROW_EARNED_NEXT_LEVEL;
+        // scoreTextures: 472 gives 4, 7, 2. Scores from 1000 up show as 999.
+        int score = Mathf.Min(curScore, 999);
+        int fistDigit = score / 100;
+        int secondDigit = (score - fistDigit * 100) / NUM_ROW_EARNED_NEXT_LEVEL;
+        int thirdDigit = score % NUM_ROW_EARNED_NEXT_LEVEL;
         scoreCurObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[fistDigit].GetComponent<SpriteRenderer>().sprite;
         scoreCurObjs[1].GetComponent<SpriteRenderer>().sprite = scoreTextures[secondDigit].GetComponent<SpriteRenderer>().sprite;
         scoreCurObjs[2].GetComponent<SpriteRenderer>().sprite = scoreTextures[thirdDigit].GetComponent<SpriteRenderer>().sprite;
@@ -1012,7 +1025,7 @@ public class BlockManager : MonoBehaviour
 
     private void ShowHighScore()
     {
-        int highScore = DataManager.Instance.GetHighScore();
+        int highScore = Mathf.Min(DataManager.Instance.GetHighScore(), 999);
         int fistDigit = highScore / 100;
         int secondDigit = (highScore - fistDigit * 100) / NUM_ROW_EARNED_NEXT_LEVEL;
         int thirdDigit = highScore % NUM_ROW_EARNED_NEXT_LEVEL;

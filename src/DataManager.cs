@@ -28,6 +28,7 @@ public class DataManager : MonoBehaviour
         if (instance != null && instance != this)
         {
             Destroy(this.gameObject);
+            return;
         }
 
         // Gán biến Instance bằng đối tượng của scene

@@ -39,6 +39,9 @@ namespace UnityEngine
 
         public static void AddScene(string name, Action build) { scenes[name] = build; }
 
+        /// <summary>A new run of the program: the next scene load takes the objects kept across loads too.</summary>
+        public static void Restart() { objects.ForEach(o => o.kept = false); }
+
         public static void Press(Vector2 point)
         {
             Input.point = point;

@@ -95,6 +95,8 @@ public class JobTests : Round
         Assert.Contains("best 004", Scenes.Screen());
         Scenes.Start();
         Assert.Contains("score 000  best 004", Run("play"));
+        PlayerPrefs.SetInt("high_score", 1000);
+        Assert.Contains("best 999", Run("play"));
     }
 
     [Fact]
@@ -128,6 +130,8 @@ public class JobTests : Round
         Assert.Contains("sound: pause", printed.ToString());
         Assert.Contains("ad: interstitial", printed.ToString());
         Assert.Equal(20, TopRow(Run("wait 3")));
+        Assert.Equal("...TTT....", Row(Run("tap bt_left"), 20));
+        Assert.Equal("...TTT....", Row(Run("tap bt_cycle"), 20));
         Assert.DoesNotContain("PAUSED", Run("pause"));
         Assert.Contains("sound: unPause", printed.ToString());
         Assert.Equal(19, TopRow(Run("wait 1")));
@@ -153,6 +157,7 @@ public class JobTests : Round
         Run("play");
         Assert.StartsWith("StartGame", Run("tap bt_exit"));
         Assert.Contains("ad: interstitial", printed.ToString());
+        Assert.Same(GameObject.Find("DataManager"), DataManager.Instance.gameObject);
     }
 
     [Fact]
