@@ -144,8 +144,7 @@ public class BlockManager : MonoBehaviour
         for (int i = 0; i < NUM_I; i++)
         {
             gridObjects[i, 0] = block;
-            // NEXT_I is 11 here and serves as the right border column index.
-            gridObjects[i, NEXT_I] = block;
+            gridObjects[i, 11] = block;
         }
         for (int i = 1; i < 21; i++)
             for (int j = 1; j < 11; j++)
@@ -532,9 +531,8 @@ public class BlockManager : MonoBehaviour
         }
     }
     /// <summary>
-    /// First pass over rows 1 to 20. NUM_ROW_EARNED_NEXT_LEVEL (10) also equals the number of
-    /// playfield columns. Full rows are only hidden and given particles here; CheckAn1 removes them
-    /// and shifts the rows above after 0.3 s.
+    /// First pass over rows 1 to 20 and columns 1 to 10. Full rows are only hidden and given
+    /// particles here; CheckAn1 removes them and shifts the rows above after 0.3 s.
     /// </summary>
     private void CheckAn()
     {
@@ -542,7 +540,7 @@ public class BlockManager : MonoBehaviour
         for (int i = 1; i <= INIT_I; i++)
         {
             bool allBlock = true;
-            for (int j = 1; j <= NUM_ROW_EARNED_NEXT_LEVEL; j++)
+            for (int j = 1; j <= 10; j++)
             {
                 if (gridObjects[i, j] == null)
                 {
@@ -553,7 +551,7 @@ public class BlockManager : MonoBehaviour
             if (allBlock)
             {
                 isAn = true;
-                for (int j = 1; j <= NUM_ROW_EARNED_NEXT_LEVEL; j++)
+                for (int j = 1; j <= 10; j++)
                 {
                     GameObject an = Instantiate(partical, gridObjects[i, j].transform.position, Quaternion.identity);
                     Destroy(an, 2);
@@ -582,7 +580,7 @@ public class BlockManager : MonoBehaviour
         {
             Debug.Log("StartI: " + startI);
             bool allBlock = true;
-            for (int j = 1; j <= NUM_ROW_EARNED_NEXT_LEVEL; j++)
+            for (int j = 1; j <= 10; j++)
             {
                 if (gridObjects[startI, j] == null)
                 {
@@ -601,16 +599,16 @@ public class BlockManager : MonoBehaviour
             // (about 0.63 s) per step. The new speed takes effect at the next InvokeRepeating in
             // StartNewBlock.
             curLevel = numRowEarned / NUM_ROW_EARNED_NEXT_LEVEL;
-            for (int j = 1; j <= NUM_ROW_EARNED_NEXT_LEVEL; j++)
+            for (int j = 1; j <= 10; j++)
             {
                 Destroy(gridObjects[startI, j]);
                 gridObjects[startI, j] = null;
             }
-            // The bound INIT_I - 2 + 1 is 19: rows startI+1 to 20 each move down one, and row 20
-            // ends empty. The border row 21 is never moved.
-            for (int i = startI; i <= INIT_I - 2 + 1; i++)
+            // Rows startI+1 to 20 each move down one, and row 20 ends empty. The border row 21 is
+            // never moved.
+            for (int i = startI; i <= INIT_I - 1; i++)
             {
-                for (int j = 1; j <= NUM_ROW_EARNED_NEXT_LEVEL; j++)
+                for (int j = 1; j <= 10; j++)
                 {
                     if (gridObjects[i + 1, j] != null)
                     {
@@ -628,7 +626,7 @@ public class BlockManager : MonoBehaviour
             // count from 1 up to the most rows cleared at once.
             anScoreSprite = Instantiate(scoreAnObjs[numRowAn - 1]);
             anScoreSprite.transform.parent = boxBorder.transform;
-            anScoreSprite.transform.localPosition = GetPosition(NUM_ROW_EARNED_NEXT_LEVEL, 5);
+            anScoreSprite.transform.localPosition = GetPosition(10, 5);
             anScoreSprite.transform.localScale = new Vector3(1, 1, 1);
             anScoreSprite.transform.DOMoveY(1, 0.5f).SetRelative().OnComplete(delegate () { Destroy(anScoreSprite); });
             // Points are the square of the rows cleared together: 1, 4, 9 or 16.
@@ -761,7 +759,7 @@ public class BlockManager : MonoBehaviour
     /// </summary>
     private Vector3 GetPosition(int i, int j)
     {
-        return new Vector3((j - 6) * UNIT_W / 100.0f + 0.16f, (i - NEXT_I) * UNIT_H / 100.0f + 0.165f, 0);
+        return new Vector3((j - 6) * UNIT_W / 100.0f + 0.16f, (i - 11) * UNIT_H / 100.0f + 0.165f, 0);
     }
 
     private GameObject GetGameObject(int type)
@@ -1012,12 +1010,12 @@ public class BlockManager : MonoBehaviour
     }
     private void ShowCurScore()
     {
-        // Three digits in base 10 (NUM_ROW_EARNED_NEXT_LEVEL is 10), used as indexes into
-        // scoreTextures: 472 gives 4, 7, 2. Scores from 1000 up show as 999.
+        // Three digits in base 10, used as indexes into scoreTextures: 472 gives 4, 7, 2. Scores
+        // from 1000 up show as 999.
         int score = Mathf.Min(curScore, 999);
         int fistDigit = score / 100;
-        int secondDigit = (score - fistDigit * 100) / NUM_ROW_EARNED_NEXT_LEVEL;
-        int thirdDigit = score % NUM_ROW_EARNED_NEXT_LEVEL;
+        int secondDigit = (score - fistDigit * 100) / 10;
+        int thirdDigit = score % 10;
         scoreCurObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[fistDigit].GetComponent<SpriteRenderer>().sprite;
         scoreCurObjs[1].GetComponent<SpriteRenderer>().sprite = scoreTextures[secondDigit].GetComponent<SpriteRenderer>().sprite;
         scoreCurObjs[2].GetComponent<SpriteRenderer>().sprite = scoreTextures[thirdDigit].GetComponent<SpriteRenderer>().sprite;
@@ -1027,8 +1025,8 @@ public class BlockManager : MonoBehaviour
     {
         int highScore = Mathf.Min(DataManager.Instance.GetHighScore(), 999);
         int fistDigit = highScore / 100;
-        int secondDigit = (highScore - fistDigit * 100) / NUM_ROW_EARNED_NEXT_LEVEL;
-        int thirdDigit = highScore % NUM_ROW_EARNED_NEXT_LEVEL;
+        int secondDigit = (highScore - fistDigit * 100) / 10;
+        int thirdDigit = highScore % 10;
         scoreBestObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[fistDigit].GetComponent<SpriteRenderer>().sprite;
         scoreBestObjs[1].GetComponent<SpriteRenderer>().sprite = scoreTextures[secondDigit].GetComponent<SpriteRenderer>().sprite;
         scoreBestObjs[2].GetComponent<SpriteRenderer>().sprite = scoreTextures[thirdDigit].GetComponent<SpriteRenderer>().sprite;
