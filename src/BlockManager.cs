@@ -161,11 +161,11 @@ public class BlockManager : MonoBehaviour
         if (curLevel >= listSpeed.Length)
         {
             // Level 0 gives 48 / 60 = 0.8 s per step; level 29 and above give 1 / 60 s.
-            return listSpeed[listSpeed.Length - 1] / 60.0f;
+            return listSpeed[listSpeed.Length - 1] / (float)FRAME_SPEED;
         }
         else
         {
-            return listSpeed[curLevel] / 60.0f;
+            return listSpeed[curLevel] / (float)FRAME_SPEED;
         }
     }
     private float leftTime = 0;
@@ -505,10 +505,8 @@ public class BlockManager : MonoBehaviour
     }
     public void Pause()
     {
-        // The local copy shadows the field; only this.isPaused is the real state.
-        bool isPaused = this.isPaused;
-        this.isPaused = !isPaused;
-        if (this.isPaused)
+        isPaused = !isPaused;
+        if (isPaused)
         {
             if (DataManager.Instance.GetSound() == 1)
             {
@@ -669,7 +667,7 @@ public class BlockManager : MonoBehaviour
     {
         curGameObjects = new GameObject[4];
         curI = INIT_I;
-        curJ = 4;
+        curJ = INIT_J;
         if (nextBlockType == -1)
         {
             curBlockType = UnityEngine.Random.Range(0, 7);
