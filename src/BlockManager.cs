@@ -466,7 +466,7 @@ public class BlockManager : MonoBehaviour
     /// </summary>
     private bool TryMove(int typeMove)
     {
-        bool isCan = true;
+        bool canMove = true;
         int curITemp = curI;
         int curJTemp = curJ;
         int curRotateValueTemp = curRotateValue;
@@ -494,14 +494,14 @@ public class BlockManager : MonoBehaviour
             int jT = ijs[i] / 100;
             if (iT < 0 || jT < 0 || gridObjects[iT, jT] != null)
             {
-                isCan = false;
+                canMove = false;
                 break;
             }
         }
         curI = curITemp;
         curJ = curJTemp;
         curRotateValue = curRotateValueTemp;
-        return isCan;
+        return canMove;
     }
     public void Pause()
     {
@@ -530,7 +530,7 @@ public class BlockManager : MonoBehaviour
     }
     /// <summary>
     /// First pass over rows 1 to 20 and columns 1 to 10. Full rows are only hidden and given
-    /// particles here; CheckAn1 removes them and shifts the rows above after 0.3 s.
+    /// particles here; RemoveAnRows removes them and shifts the rows above after 0.3 s.
     /// </summary>
     private void CheckAn()
     {
@@ -559,7 +559,7 @@ public class BlockManager : MonoBehaviour
         }
         if (isAn)
         {
-            StartCoroutine(CheckAn1());
+            StartCoroutine(RemoveAnRows());
         }
         else
         {
@@ -567,7 +567,7 @@ public class BlockManager : MonoBehaviour
         }
     }
 
-    IEnumerator CheckAn1()
+    IEnumerator RemoveAnRows()
     {
         yield return new WaitForSeconds(0.3f);
         int startI = 1;
@@ -1011,10 +1011,10 @@ public class BlockManager : MonoBehaviour
         // Three digits in base 10, used as indexes into scoreTextures: 472 gives 4, 7, 2. Scores
         // from 1000 up show as 999.
         int score = Mathf.Min(curScore, 999);
-        int fistDigit = score / 100;
-        int secondDigit = (score - fistDigit * 100) / 10;
+        int firstDigit = score / 100;
+        int secondDigit = (score - firstDigit * 100) / 10;
         int thirdDigit = score % 10;
-        scoreCurObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[fistDigit].GetComponent<SpriteRenderer>().sprite;
+        scoreCurObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[firstDigit].GetComponent<SpriteRenderer>().sprite;
         scoreCurObjs[1].GetComponent<SpriteRenderer>().sprite = scoreTextures[secondDigit].GetComponent<SpriteRenderer>().sprite;
         scoreCurObjs[2].GetComponent<SpriteRenderer>().sprite = scoreTextures[thirdDigit].GetComponent<SpriteRenderer>().sprite;
     }
@@ -1022,10 +1022,10 @@ public class BlockManager : MonoBehaviour
     private void ShowHighScore()
     {
         int highScore = Mathf.Min(DataManager.Instance.GetHighScore(), 999);
-        int fistDigit = highScore / 100;
-        int secondDigit = (highScore - fistDigit * 100) / 10;
+        int firstDigit = highScore / 100;
+        int secondDigit = (highScore - firstDigit * 100) / 10;
         int thirdDigit = highScore % 10;
-        scoreBestObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[fistDigit].GetComponent<SpriteRenderer>().sprite;
+        scoreBestObjs[0].GetComponent<SpriteRenderer>().sprite = scoreTextures[firstDigit].GetComponent<SpriteRenderer>().sprite;
         scoreBestObjs[1].GetComponent<SpriteRenderer>().sprite = scoreTextures[secondDigit].GetComponent<SpriteRenderer>().sprite;
         scoreBestObjs[2].GetComponent<SpriteRenderer>().sprite = scoreTextures[thirdDigit].GetComponent<SpriteRenderer>().sprite;
     }
